@@ -10,7 +10,7 @@ namespace Tracking.Steam
     /// <summary>
     /// Bridges TrackingMessageBus events to Steam user stats and achievements. It subscribes in
     /// Awake and unsubscribes in OnDestroy. All Steam writes depend on the initialized flag set
-    /// once at startup.
+    /// once at startup and cleared in OnDestroy.
     /// </summary>
     public class SteamTrackingHandler : MonoBehaviour
     {
@@ -30,6 +30,9 @@ namespace Tracking.Steam
         private void OnDestroy()
         {
             UnsubscribeEvents();
+            // The lambdas removed there are new delegates, so the achievement handlers stay on
+            // the bus. Clearing the flag makes them write nothing.
+            initialized = false;
         }
 
         private void SubscribeEvents()

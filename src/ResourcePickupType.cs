@@ -1,0 +1,11 @@
+namespace Tracking
+{
+    /// <summary>
+    /// The kinds of resource that a pickup gives.
+    /// </summary>
+    public enum ResourcePickupType
+    {
+        currency,
+        health
+    }
+}
