@@ -30,8 +30,7 @@ namespace Tracking.Steam
         private void OnDestroy()
         {
             UnsubscribeEvents();
-            // The lambdas removed there are new delegates, so the achievement handlers stay on
-            // the bus. Clearing the flag makes them write nothing.
+            FlushStats();
             initialized = false;
         }
 
@@ -98,50 +97,50 @@ namespace Tracking.Steam
 
         private void UnsubscribeEvents()
         {
-            TrackingMessageBus.PlayWithAgentSoldier -= () => UnlockAchievement("AGENT_SOLDIER_START");
+            TrackingMessageBus.PlayWithAgentSoldier -= OwnListeners(TrackingMessageBus.PlayWithAgentSoldier);
 
-            TrackingMessageBus.UnlockAgentMechanic -= () => UnlockAchievement("AGENT_MECHANIC");
-            TrackingMessageBus.UnlockAgentGunner -= () => UnlockAchievement("AGENT_GUNNER");
-            TrackingMessageBus.UnlockAgentTechnician -= () => UnlockAchievement("AGENT_TECHNICIAN");
-            TrackingMessageBus.UnlockAgentSniper -= () => UnlockAchievement("AGENT_SNIPER");
-            TrackingMessageBus.UnlockAgentEngineer -= () => UnlockAchievement("AGENT_ENGINEER");
-            TrackingMessageBus.UnlockAgentGunfighter -= () => UnlockAchievement("AGENT_GUNFIGHTER");
-            TrackingMessageBus.UnlockAgentCommander -= () => UnlockAchievement("AGENT_COMMANDER");
-            TrackingMessageBus.UnlockAgentArtillery -= () => UnlockAchievement("AGENT_ARTILLERIST");
-            TrackingMessageBus.UnlockAgentGuard -= () => UnlockAchievement("AGENT_GUARD");
+            TrackingMessageBus.UnlockAgentMechanic -= OwnListeners(TrackingMessageBus.UnlockAgentMechanic);
+            TrackingMessageBus.UnlockAgentGunner -= OwnListeners(TrackingMessageBus.UnlockAgentGunner);
+            TrackingMessageBus.UnlockAgentTechnician -= OwnListeners(TrackingMessageBus.UnlockAgentTechnician);
+            TrackingMessageBus.UnlockAgentSniper -= OwnListeners(TrackingMessageBus.UnlockAgentSniper);
+            TrackingMessageBus.UnlockAgentEngineer -= OwnListeners(TrackingMessageBus.UnlockAgentEngineer);
+            TrackingMessageBus.UnlockAgentGunfighter -= OwnListeners(TrackingMessageBus.UnlockAgentGunfighter);
+            TrackingMessageBus.UnlockAgentCommander -= OwnListeners(TrackingMessageBus.UnlockAgentCommander);
+            TrackingMessageBus.UnlockAgentArtillery -= OwnListeners(TrackingMessageBus.UnlockAgentArtillery);
+            TrackingMessageBus.UnlockAgentGuard -= OwnListeners(TrackingMessageBus.UnlockAgentGuard);
 
-            TrackingMessageBus.UpgradeSkillsGear_1 -= () => UnlockAchievement("SKILLS_GEAR_1");
-            TrackingMessageBus.UpgradeSkillsGear_2 -= () => UnlockAchievement("SKILLS_GEAR_2");
-            TrackingMessageBus.UnlockUltimateOverdrive -= () => UnlockAchievement("ULTIMATE_OVERDRIVE");
-            TrackingMessageBus.UnlockUltimateBarrage -= () => UnlockAchievement("ULTIMATE_BARRAGE");
-            TrackingMessageBus.UnlockUltimateFlameGrenade -= () => UnlockAchievement("ULTIMATE_FLAMEGRENADE");
+            TrackingMessageBus.UpgradeSkillsGear_1 -= OwnListeners(TrackingMessageBus.UpgradeSkillsGear_1);
+            TrackingMessageBus.UpgradeSkillsGear_2 -= OwnListeners(TrackingMessageBus.UpgradeSkillsGear_2);
+            TrackingMessageBus.UnlockUltimateOverdrive -= OwnListeners(TrackingMessageBus.UnlockUltimateOverdrive);
+            TrackingMessageBus.UnlockUltimateBarrage -= OwnListeners(TrackingMessageBus.UnlockUltimateBarrage);
+            TrackingMessageBus.UnlockUltimateFlameGrenade -= OwnListeners(TrackingMessageBus.UnlockUltimateFlameGrenade);
 
-            TrackingMessageBus.UnlockAugGatlingGun -= () => UnlockAchievement("AUG_GATLINGGUN");
-            TrackingMessageBus.UnlockAugRazorBlade -= () => UnlockAchievement("AUG_RAZORBLADE");
-            TrackingMessageBus.UnlockAugPlasmaCannon -= () => UnlockAchievement("AUG_PLASMACANNON");
-            TrackingMessageBus.UnlockAugSatelliteBomb -= () => UnlockAchievement("AUG_SATELLITEBOMB");
-            TrackingMessageBus.UnlockAugIonBarrier -= () => UnlockAchievement("AUG_IONBARRIER");
-            TrackingMessageBus.UnlockAugCyberBurst -= () => UnlockAchievement("AUG_CYBERBURST");
-            TrackingMessageBus.UnlockAugPhotonBlaster -= () => UnlockAchievement("AUG_PHOTONBLASTER");
-            TrackingMessageBus.UnlockAugLaserOrb -= () => UnlockAchievement("AUG_LASERORB");
-            TrackingMessageBus.UnlockAugLightningGauntlet -= () => UnlockAchievement("AUG_LIGHTNINGGAUNTLET");
-            TrackingMessageBus.UnlockAugMissileRain -= () => UnlockAchievement("AUG_MISSILERAIN");
+            TrackingMessageBus.UnlockAugGatlingGun -= OwnListeners(TrackingMessageBus.UnlockAugGatlingGun);
+            TrackingMessageBus.UnlockAugRazorBlade -= OwnListeners(TrackingMessageBus.UnlockAugRazorBlade);
+            TrackingMessageBus.UnlockAugPlasmaCannon -= OwnListeners(TrackingMessageBus.UnlockAugPlasmaCannon);
+            TrackingMessageBus.UnlockAugSatelliteBomb -= OwnListeners(TrackingMessageBus.UnlockAugSatelliteBomb);
+            TrackingMessageBus.UnlockAugIonBarrier -= OwnListeners(TrackingMessageBus.UnlockAugIonBarrier);
+            TrackingMessageBus.UnlockAugCyberBurst -= OwnListeners(TrackingMessageBus.UnlockAugCyberBurst);
+            TrackingMessageBus.UnlockAugPhotonBlaster -= OwnListeners(TrackingMessageBus.UnlockAugPhotonBlaster);
+            TrackingMessageBus.UnlockAugLaserOrb -= OwnListeners(TrackingMessageBus.UnlockAugLaserOrb);
+            TrackingMessageBus.UnlockAugLightningGauntlet -= OwnListeners(TrackingMessageBus.UnlockAugLightningGauntlet);
+            TrackingMessageBus.UnlockAugMissileRain -= OwnListeners(TrackingMessageBus.UnlockAugMissileRain);
 
-            TrackingMessageBus.UnlockAugProjectileSpeed -= () => UnlockAchievement("AUG_PROJECTILESPEED");
-            TrackingMessageBus.UnlockAugRegeneration -= () => UnlockAchievement("AUG_REGENERATION");
-            TrackingMessageBus.UnlockAugPickupRange -= () => UnlockAchievement("AUG_PICKUPRANGE");
-            TrackingMessageBus.UnlockAugXpMultiplier -= () => UnlockAchievement("AUG_XPVALUE");
-            TrackingMessageBus.UnlockAugKnockback -= () => UnlockAchievement("AUG_KNOCKBACK");
-            TrackingMessageBus.UnlockAugCooldown -= () => UnlockAchievement("AUG_COOLDOWN");
-            TrackingMessageBus.UnlockAugMoveSpeed -= () => UnlockAchievement("AUG_MOVEMENTSPEED");
-            TrackingMessageBus.UnlockAugCurrencyMultiplier -= () => UnlockAchievement("AUG_CURRENCYMULTIPLIER");
-            TrackingMessageBus.UnlockAugMaxHealth -= () => UnlockAchievement("AUG_MAXHEALTH");
-            TrackingMessageBus.UnlockAugDamage -= () => UnlockAchievement("AUG_DAMAGE");
-            TrackingMessageBus.UnlockAugDmgReduction -= () => UnlockAchievement("AUG_DMGREDUCTION");
-            TrackingMessageBus.UnlockAugDuration -= () => UnlockAchievement("AUG_DURATION");
-            TrackingMessageBus.UnlockAugGetHitChance -= () => UnlockAchievement("AUG_GETHITCHANCE");
-            TrackingMessageBus.UnlockAugCritChance -= () => UnlockAchievement("AUG_CRITCHANCE");
-            TrackingMessageBus.UnlockAugAOE -= () => UnlockAchievement("AUG_AOE");
+            TrackingMessageBus.UnlockAugProjectileSpeed -= OwnListeners(TrackingMessageBus.UnlockAugProjectileSpeed);
+            TrackingMessageBus.UnlockAugRegeneration -= OwnListeners(TrackingMessageBus.UnlockAugRegeneration);
+            TrackingMessageBus.UnlockAugPickupRange -= OwnListeners(TrackingMessageBus.UnlockAugPickupRange);
+            TrackingMessageBus.UnlockAugXpMultiplier -= OwnListeners(TrackingMessageBus.UnlockAugXpMultiplier);
+            TrackingMessageBus.UnlockAugKnockback -= OwnListeners(TrackingMessageBus.UnlockAugKnockback);
+            TrackingMessageBus.UnlockAugCooldown -= OwnListeners(TrackingMessageBus.UnlockAugCooldown);
+            TrackingMessageBus.UnlockAugMoveSpeed -= OwnListeners(TrackingMessageBus.UnlockAugMoveSpeed);
+            TrackingMessageBus.UnlockAugCurrencyMultiplier -= OwnListeners(TrackingMessageBus.UnlockAugCurrencyMultiplier);
+            TrackingMessageBus.UnlockAugMaxHealth -= OwnListeners(TrackingMessageBus.UnlockAugMaxHealth);
+            TrackingMessageBus.UnlockAugDamage -= OwnListeners(TrackingMessageBus.UnlockAugDamage);
+            TrackingMessageBus.UnlockAugDmgReduction -= OwnListeners(TrackingMessageBus.UnlockAugDmgReduction);
+            TrackingMessageBus.UnlockAugDuration -= OwnListeners(TrackingMessageBus.UnlockAugDuration);
+            TrackingMessageBus.UnlockAugGetHitChance -= OwnListeners(TrackingMessageBus.UnlockAugGetHitChance);
+            TrackingMessageBus.UnlockAugCritChance -= OwnListeners(TrackingMessageBus.UnlockAugCritChance);
+            TrackingMessageBus.UnlockAugAOE -= OwnListeners(TrackingMessageBus.UnlockAugAOE);
 
             TrackingMessageBus.EnemyKilled -= HandleEnemyKill;
             TrackingMessageBus.LevelUp -= HandleLevelUp;
@@ -151,6 +150,15 @@ namespace Tracking.Steam
             TrackingMessageBus.FollowupCurrency -= HandleFollowupCurrency;
 
             TrackingMessageBus.ResetStats -= ResetSteamStatsAndAchievements;
+        }
+
+        /// <summary>
+        /// Picks this handler's own listeners out of a bus event, so that the lambdas added in
+        /// SubscribeEvents are the ones removed.
+        /// </summary>
+        private Action OwnListeners(Action listeners)
+        {
+            return (Action)Delegate.Combine(listeners?.GetInvocationList().Where(listener => listener.Target == this).ToArray());
         }
 
         private void HandleEnemyKill(IEnumerable<int> enemyTags)
@@ -488,7 +496,7 @@ namespace Tracking.Steam
         /// 100, 200 and so on. For example, kills going 99 to 100 do not flush, but 100 to 101
         /// does. Large additions can skip every multiple: currency going from 63 to 163 reads 63,
         /// so it does not flush. A maxFlushInterval of 0 flushes on every call. Unflushed changes
-        /// stay pending until a later flush.
+        /// stay pending until a later flush, at the latest in OnDestroy.
         /// </summary>
         private void IncrementIntStat(string statName, int addedAmount = 1, int maxFlushInterval = 100)
         {

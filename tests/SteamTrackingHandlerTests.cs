@@ -189,11 +189,14 @@ namespace Tracking.Steam.Tests
         {
             Stats("KILLS");
             SteamUserStats.Stats["KILLS"] = SteamUserStats.StoredStats["KILLS"] = 99;
-            Start();
+            SteamTrackingHandler handler = Start();
             TrackingMessageBus.EnemyKilled?.Invoke(new int[0]);
             Assert.Equal(99, SteamUserStats.StoredStats["KILLS"]);
             TrackingMessageBus.EnemyKilled?.Invoke(new int[0]);
             Assert.Equal(101, SteamUserStats.StoredStats["KILLS"]);
+            TrackingMessageBus.EnemyKilled?.Invoke(new int[0]);
+            Destroy(handler);
+            Assert.Equal(102, SteamUserStats.StoredStats["KILLS"]);
         }
 
         [Fact]
@@ -215,6 +218,7 @@ namespace Tracking.Steam.Tests
             Achievements("AGENT_MECHANIC");
             SteamUserStats.Stats["KILLS"] = 5;
             Destroy(Start());
+            Assert.Null(TrackingMessageBus.UnlockAgentMechanic);
             TrackingMessageBus.UnlockAgentMechanic?.Invoke();
             TrackingMessageBus.EnemyKilled?.Invoke(new int[0]);
             TrackingMessageBus.ResetStats?.Invoke();
