@@ -10,7 +10,7 @@ namespace Tracking.Steam
     /// <summary>
     /// Bridges TrackingMessageBus events to Steam user stats and achievements. It subscribes in
     /// Awake and unsubscribes in OnDestroy. All Steam writes depend on the initialized flag set
-    /// once at startup and cleared in OnDestroy.
+    /// once at startup.
     /// </summary>
     public class SteamTrackingHandler : MonoBehaviour
     {
@@ -31,7 +31,6 @@ namespace Tracking.Steam
         {
             UnsubscribeEvents();
             FlushStats();
-            initialized = false;
         }
 
         private void SubscribeEvents()
