@@ -558,7 +558,7 @@ namespace Tracking.Steam
         /// </summary>
         private void Initialize()
         {
-            if (!global::SteamManager.Initialized)
+            if (!SteamManager.Initialized)
             {
                 return;
             }
