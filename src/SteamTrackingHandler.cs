@@ -506,8 +506,7 @@ namespace Tracking.Steam
 
             // A false result means the stat is not defined for this app or stats are not available
             // yet. Either way nothing is written and the dirty flag stays unchanged.
-            bool success = SteamUserStats.GetStat(statName, out int value);
-            if (!success)
+            if (!SteamUserStats.GetStat(statName, out int value))
             {
                 Debug.LogWarning("Steam int stat " + statName + " doesn't exist!");
                 return;
@@ -533,8 +532,7 @@ namespace Tracking.Steam
 
             // An unknown name logs a warning and is otherwise ignored, so a misspelled id fails
             // quietly apart from the log.
-            bool success = SteamUserStats.GetAchievement(achievementName, out bool achieved);
-            if (!success)
+            if (!SteamUserStats.GetAchievement(achievementName, out bool achieved))
             {
                 Debug.LogWarning("Steam achievement " + achievementName + " doesn't exist!");
                 return;
